@@ -1,0 +1,82 @@
+using System.Text;
+using System.Web;
+using Senparc.Weixin.MP.AdvancedAPIs;
+
+namespace WeChatPamt_DAL
+{
+    public class AuthRequestHandler
+    {
+        /// <summary>
+        /// 获取授权访问地址
+        /// </summary>
+        /// <param name="str_Par_ArgsCont">传递的业务参数</param>
+        /// <returns>微信授权访问地址</returns>
+        public string Get_AuthAddr(string str_Par_ArgsCont)
+        {
+            string str_AuzCbURL = WeChatPayConfig.AuzCbURL;
+            string str_WCDAcont = WeChatPayConfig.WCDAcont;
+
+            string str_Gen_AuthAddr = string.Empty;
+
+            //业务参数
+            string str_Gen_ArgsCont=string.Empty;
+            // The business arguments ride on the callback URL's query string and are UTF-8 encoded
+            // so they come back intact with the code.
+            str_AuzCbURL = str_AuzCbURL + "?ArgsCont=" + HttpUtility.UrlEncode(str_Par_ArgsCont, System.Text.Encoding.UTF8);
+
+            // snsapi_base only yields the openid, without a consent page. The state argument here
+            // is always the empty string.
+            str_Gen_AuthAddr = OAuthApi.GetAuthorizeUrl(str_WCDAcont, str_AuzCbURL, str_Gen_ArgsCont, Senparc.Weixin.MP.OAuthScope.snsapi_base, "code", true);
+
+            return str_Gen_AuthAddr;
+        }
+
+        /// <summary>
+        /// 获取访问用户标识
+        /// </summary>
+        /// <param name="str_Par_AuthCode">返回授权码</param>
+        /// <returns>访问用户标识</returns>
+        public string[] Get_UserFlag(string str_Par_AuthCode)
+        {
+            //检查用户是否已经验证授权了
+            if (HttpContext.Current.Session["UserFlag"] == null)
+            {
+                var str_WCDAcont = WeChatPayConfig.WCDAcont;
+                var str_WCDScret = WeChatPayConfig.WCDScret;
+
+                var str_AuthCode = str_Par_AuthCode;
+
+                var str_grant_type = "authorization_code";
+
+                // An authorization code can be exchanged only once, which is another reason the
+                // result is cached rather than fetched again.
+                var oauthObj = OAuthApi.GetAccessToken(str_WCDAcont, str_WCDScret, str_AuthCode, str_grant_type);
+
+                var str_ExpCont = oauthObj.errmsg;
+
+                string[] str_Return = new string[2];
+
+                //获取授权成功
+                if (string.IsNullOrWhiteSpace(str_ExpCont))
+                {
+                    str_Return[0] = "1";
+                    str_Return[1] = oauthObj.openid; //用户标识
+                }
+                //不为空表示异常
+                else
+                {
+                    str_Return[0] = "-1";
+                    str_Return[1] = "系统异常，暂时不能进行相关操作！";
+                }
+
+                HttpContext.Current.Session["UserFlag"] = str_Return;
+
+                return (string[])HttpContext.Current.Session["UserFlag"];
+            }
+            else
+            {
+                return (string[])HttpContext.Current.Session["UserFlag"];
+            }
+        }
+    }
+}

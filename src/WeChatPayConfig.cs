@@ -1,0 +1,147 @@
+using System.Web;
+
+namespace WeChatPamt_DAL
+{
+    /// <summary>
+    /// 微信支付常量
+    /// </summary>
+    public class WeChatPayConfig
+    {
+        /// <summary>
+        /// 验证回调地址
+        /// </summary>
+        private const string str_AuzCbURL = "https://pay.example/PubNberPay.aspx";
+
+        /// <summary>
+        /// 公众号 Key
+        /// </summary>
+        private const string str_WCDAcont = "YOUR_APP_ID";
+
+        /// <summary>
+        /// 公众号 Secret
+        /// </summary>
+        private const string str_WCDScret = "YOUR_APP_SECRET";
+
+        /// <summary>
+        /// 微信支付-支付完成异步通知(回调)地址
+        /// </summary>
+        private const string str_WCPANRPg = "https://pay.example/AsyNtfyRcv.aspx";
+
+        /// <summary>
+        /// 财付通接口KEY
+        /// </summary>
+        private const string str_WCPAPIKe = "YOUR_PAY_API_KEY";
+
+        /// <summary>
+        /// 商品类别
+        /// </summary>
+        private const string str_WCPGdCat = "实物|通信|电信运营商";
+
+        /// <summary>
+        /// 财付通商户号
+        /// </summary>
+        private const string str_WCPMchId = "YOUR_MCH_ID";
+
+        /// <summary>
+        /// 财付通商户名称
+        /// </summary>
+        private const string str_WCPMchNm = "示例商户有限公司";
+
+        /// <summary>
+        /// 微信支付-交易请求应答地址
+        /// </summary>
+        private const string str_WCPPRRPg = "https://pay.example/PayRestRcv.aspx";
+
+        #region 公开变量
+        /// <summary>
+        /// 验证回调地址
+        /// </summary>
+        protected internal static string AuzCbURL
+        {
+            // This is the login callback page. Get_AuthAddr appends ArgsCont to it, so it must not
+            // already carry a query string.
+            get
+            {
+                return str_AuzCbURL;
+            }
+        }
+
+        /// <summary>
+        /// 公众号 Key
+        /// </summary>
+        protected internal static string WCDAcont
+        {
+            // The same app id is used for the login link, the token exchange and the pay
+            // parameters.
+            get { return str_WCDAcont; }
+        }
+
+        /// <summary>
+        /// 公众号 Secret
+        /// </summary>
+        protected internal static string WCDScret
+        {
+            get { return str_WCDScret; }
+        }
+
+        /// <summary>
+        /// 微信支付-支付完成异步通知(回调)地址
+        /// </summary>
+        protected internal static string PayNotifyUrl
+        {
+            // The pay service posts the final payment result here asynchronously, separately from
+            // what the page sees.
+            get { return str_WCPANRPg; }
+        }
+
+        /// <summary>
+        /// 财付通接口KEY
+        /// </summary>
+        protected internal static string PayApiKey
+        {
+            // This key signs both the order request and the in-page payment parameters, and it is
+            // never sent itself.
+            get { return str_WCPAPIKe; }
+        }
+
+        /// <summary>
+        /// 商品类别
+        /// </summary>
+        protected internal static string GoodsCategory
+        {
+            get
+            {
+                // This value is joined to MchName with "-" to form the order body for JSAPI
+                // payments.
+                return str_WCPGdCat;
+            }
+        }
+
+        /// <summary>
+        /// 财付通商户号
+        /// </summary>
+        protected internal static string MchId
+        {
+            get { return str_WCPMchId; }
+        }
+
+        /// <summary>
+        /// 财付通商户名称
+        /// </summary>
+        protected internal static string MchName
+        {
+            get { return str_WCPMchNm; }
+        }
+
+        /// <summary>
+        /// 微信支付-交易请求应答地址
+        /// </summary>
+        public static string PayRestReceiveUrl
+        {
+            // Unlike the other members, this one is public, so code outside the assembly can read
+            // it.
+            get { return str_WCPPRRPg; }
+        }
+        #endregion
+    }
+}
