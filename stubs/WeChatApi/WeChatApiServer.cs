@@ -11,7 +11,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using System.Xml;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 using Senparc.Weixin.MP.TenPayLibV3;
@@ -94,26 +93,15 @@ namespace WeChatApi
             var answer = new RequestHandler();
             order.Init();
             answer.Init();
-            string failure = null;
-            try
-            {
-                foreach (XElement field in XDocument.Parse(xml).Root.Elements())
-                    order.SetParameter(field.Name.LocalName, field.Value);
-            }
-            catch (XmlException)
-            {
-                failure = "XML format error";
-            }
+            foreach (XElement field in XDocument.Parse(xml).Root.Elements())
+                order.SetParameter(field.Name.LocalName, field.Value);
             SortedDictionary<string, string> fields = order.GetAllParameters();
             Func<string, string> value = name => fields.TryGetValue(name, out string found) ? found : null;
             var required = new List<string> { "appid", "mch_id", "out_trade_no", "total_fee", "trade_type" };
             if (value("trade_type") == "JSAPI")
                 required.Add("openid");
             string missing = required.FirstOrDefault(name => string.IsNullOrEmpty(value(name)));
-            if (failure == null && missing != null)
-                failure = "missing " + missing;
-            if (failure == null && value("sign") != order.CreateMd5Sign("key", _key))
-                failure = "sign error";
+            string failure = missing != null ? "missing " + missing : value("sign") != order.CreateMd5Sign("key", _key) ? "sign error" : null;
             if (failure != null)
             {
                 answer.SetParameter("return_code", "FAIL");
