@@ -38,8 +38,8 @@ namespace WeChatPamt_DAL
         /// <returns>访问用户标识</returns>
         public string[] Get_UserFlag(string str_Par_AuthCode)
         {
-            //检查用户是否已经验证授权了
-            if (HttpContext.Current.Session["UserFlag"] == null)
+            //检查用户是否已经验证授权了，上次授权失败时以新授权码重新获取
+            if (HttpContext.Current.Session["UserFlag"] == null || ((string[])HttpContext.Current.Session["UserFlag"])[0] != "1")
             {
                 var str_WCDAcont = WeChatPayConfig.WCDAcont;
                 var str_WCDScret = WeChatPayConfig.WCDScret;

@@ -71,6 +71,8 @@ namespace WeChatPamt_DAL.Tests
             Program.Session = Program.NewSession();
             Program.Page("code=");
             Assert.Equal("-1", new AuthRequestHandler().Get_UserFlag(string.Empty)[0]);
+            Program.Page("code=c2");
+            Assert.Equal("1", new AuthRequestHandler().Get_UserFlag("c2")[0]);
         }
 
         [Fact]
