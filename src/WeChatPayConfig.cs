@@ -25,32 +25,32 @@ namespace WeChatPamt_DAL
         /// <summary>
         /// 微信支付-支付完成异步通知(回调)地址
         /// </summary>
-        private const string str_WCPANRPg = "https://pay.example/AsyNtfyRcv.aspx";
+        private const string str_PayNotifyUrl = "https://pay.example/AsyNtfyRcv.aspx";
 
         /// <summary>
         /// 财付通接口KEY
         /// </summary>
-        private const string str_WCPAPIKe = "YOUR_PAY_API_KEY";
+        private const string str_PayApiKey = "YOUR_PAY_API_KEY";
 
         /// <summary>
         /// 商品类别
         /// </summary>
-        private const string str_WCPGdCat = "实物|通信|电信运营商";
+        private const string str_GoodsCategory = "实物|通信|电信运营商";
 
         /// <summary>
         /// 财付通商户号
         /// </summary>
-        private const string str_WCPMchId = "YOUR_MCH_ID";
+        private const string str_MchId = "YOUR_MCH_ID";
 
         /// <summary>
         /// 财付通商户名称
         /// </summary>
-        private const string str_WCPMchNm = "示例商户有限公司";
+        private const string str_MchName = "示例商户有限公司";
 
         /// <summary>
         /// 微信支付-交易请求应答地址
         /// </summary>
-        private const string str_WCPPRRPg = "https://pay.example/PayRestRcv.aspx";
+        private const string str_PayRestReceiveUrl = "https://pay.example/PayRestRcv.aspx";
 
         #region 公开变量
         /// <summary>
@@ -91,7 +91,7 @@ namespace WeChatPamt_DAL
         {
             // The pay service posts the final payment result here asynchronously, separately from
             // what the page sees.
-            get { return str_WCPANRPg; }
+            get { return str_PayNotifyUrl; }
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace WeChatPamt_DAL
         {
             // This key signs both the order request and the in-page payment parameters, and it is
             // never sent itself.
-            get { return str_WCPAPIKe; }
+            get { return str_PayApiKey; }
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace WeChatPamt_DAL
             {
                 // This value is joined to MchName with "-" to form the order body for JSAPI
                 // payments.
-                return str_WCPGdCat;
+                return str_GoodsCategory;
             }
         }
 
@@ -122,7 +122,7 @@ namespace WeChatPamt_DAL
         /// </summary>
         protected internal static string MchId
         {
-            get { return str_WCPMchId; }
+            get { return str_MchId; }
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace WeChatPamt_DAL
         /// </summary>
         protected internal static string MchName
         {
-            get { return str_WCPMchNm; }
+            get { return str_MchName; }
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace WeChatPamt_DAL
         {
             // Unlike the other members, this one is public, so code outside the assembly can read
             // it.
-            get { return str_WCPPRRPg; }
+            get { return str_PayRestReceiveUrl; }
         }
         #endregion
     }
