@@ -28,7 +28,7 @@ namespace WeChatPamt_DAL
         public void Ini_TnPaInfo()
         {
             // Argument order matters: app id, secret, merchant id, API key, notify URL.
-            TnPaInfo = new TenPayV3Info(WeChatPayConfig.WCDAcont, WeChatPayConfig.WCDScret, WeChatPayConfig.MchId, WeChatPayConfig.PayApiKey, WeChatPayConfig.PayNotifyUrl);
+            TnPaInfo = new TenPayV3Info(WeChatPayConfig.AppId, WeChatPayConfig.AppSecret, WeChatPayConfig.MchId, WeChatPayConfig.PayApiKey, WeChatPayConfig.PayNotifyUrl);
         }
     }
 }

@@ -10,17 +10,17 @@ namespace WeChatPamt_DAL
         /// <summary>
         /// 验证回调地址
         /// </summary>
-        private const string str_AuzCbURL = "https://pay.example/PubNberPay.aspx";
+        private const string str_AuthCallbackUrl = "https://pay.example/PubNberPay.aspx";
 
         /// <summary>
         /// 公众号 Key
         /// </summary>
-        private const string str_WCDAcont = "YOUR_APP_ID";
+        private const string str_AppId = "YOUR_APP_ID";
 
         /// <summary>
         /// 公众号 Secret
         /// </summary>
-        private const string str_WCDScret = "YOUR_APP_SECRET";
+        private const string str_AppSecret = "YOUR_APP_SECRET";
 
         /// <summary>
         /// 微信支付-支付完成异步通知(回调)地址
@@ -56,32 +56,32 @@ namespace WeChatPamt_DAL
         /// <summary>
         /// 验证回调地址
         /// </summary>
-        protected internal static string AuzCbURL
+        protected internal static string AuthCallbackUrl
         {
             // This is the login callback page. Get_AuthAddr appends ArgsCont to it, so it must not
             // already carry a query string.
             get
             {
-                return str_AuzCbURL;
+                return str_AuthCallbackUrl;
             }
         }
 
         /// <summary>
         /// 公众号 Key
         /// </summary>
-        protected internal static string WCDAcont
+        protected internal static string AppId
         {
             // The same app id is used for the login link, the token exchange and the pay
             // parameters.
-            get { return str_WCDAcont; }
+            get { return str_AppId; }
         }
 
         /// <summary>
         /// 公众号 Secret
         /// </summary>
-        protected internal static string WCDScret
+        protected internal static string AppSecret
         {
-            get { return str_WCDScret; }
+            get { return str_AppSecret; }
         }
 
         /// <summary>
