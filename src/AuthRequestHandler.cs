@@ -14,7 +14,6 @@ namespace WeChatPamt_DAL
         public string Get_AuthAddr(string str_Par_ArgsCont)
         {
             string str_AuthCallbackUrl = WeChatPayConfig.AuthCallbackUrl;
-            string str_AppId = WeChatPayConfig.AppId;
 
             string str_Gen_AuthAddr = string.Empty;
 
@@ -22,11 +21,11 @@ namespace WeChatPamt_DAL
             string str_Gen_ArgsCont=string.Empty;
             // The business arguments ride on the callback URL's query string and are UTF-8 encoded
             // so they come back intact with the code.
-            str_AuthCallbackUrl = str_AuthCallbackUrl + "?ArgsCont=" + HttpUtility.UrlEncode(str_Par_ArgsCont, System.Text.Encoding.UTF8);
+            str_AuthCallbackUrl = str_AuthCallbackUrl + "?ArgsCont=" + HttpUtility.UrlEncode(str_Par_ArgsCont, Encoding.UTF8);
 
             // snsapi_base only yields the openid, without a consent page. The state argument here
             // is always the empty string.
-            str_Gen_AuthAddr = OAuthApi.GetAuthorizeUrl(str_AppId, str_AuthCallbackUrl, str_Gen_ArgsCont, Senparc.Weixin.MP.OAuthScope.snsapi_base, "code", true);
+            str_Gen_AuthAddr = OAuthApi.GetAuthorizeUrl(WeChatPayConfig.AppId, str_AuthCallbackUrl, str_Gen_ArgsCont, Senparc.Weixin.MP.OAuthScope.snsapi_base, "code", true);
 
             return str_Gen_AuthAddr;
         }
@@ -41,16 +40,11 @@ namespace WeChatPamt_DAL
             //检查用户是否已经验证授权了，上次授权失败时以新授权码重新获取
             if (HttpContext.Current.Session["UserFlag"] == null || ((string[])HttpContext.Current.Session["UserFlag"])[0] != "1")
             {
-                var str_AppId = WeChatPayConfig.AppId;
-                var str_AppSecret = WeChatPayConfig.AppSecret;
-
-                var str_AuthCode = str_Par_AuthCode;
-
                 var str_grant_type = "authorization_code";
 
                 // An authorization code can be exchanged only once, which is another reason the
                 // result is cached rather than fetched again.
-                var oauthObj = OAuthApi.GetAccessToken(str_AppId, str_AppSecret, str_AuthCode, str_grant_type);
+                var oauthObj = OAuthApi.GetAccessToken(WeChatPayConfig.AppId, WeChatPayConfig.AppSecret, str_Par_AuthCode, str_grant_type);
 
                 var str_ExpCont = oauthObj.errmsg;
 
@@ -71,7 +65,7 @@ namespace WeChatPamt_DAL
 
                 HttpContext.Current.Session["UserFlag"] = str_Return;
 
-                return (string[])HttpContext.Current.Session["UserFlag"];
+                return str_Return;
             }
             else
             {
